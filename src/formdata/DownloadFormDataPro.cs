@@ -1,0 +1,36 @@
+using System.IO;
+using System.ServiceModel.Web;
+
+using FrimsFormDataLib.frims;
+
+namespace FrimsFormDataLib.formdata
+{
+    public class DownloadFormDataPro
+    {
+        FormDataObj obj = null;
+
+        public Result Done(IncomingWebRequestContext webRequestContext, Stream stream)
+        {
+            Result result = new Result();
+            obj = DataInfo.GetFormDataObj(webRequestContext, stream, result);
+
+            if (result.Detail.Count == 0)
+            {
+                if (obj.Method == DataInfo.LOG_IN_PRO)
+                {
+                }
+                else if (obj.Method == DataInfo.LOG_OFF_PRO)
+                {
+                }
+                else
+                    result.Detail.Add(DataInfo.ERR_WRONG_METHOD);
+
+
+                if (result.Detail.Count == 0)
+                    result.Title = "OK";
+            }
+
+            return result;
+        }
+    }
+}
