@@ -58,7 +58,7 @@ namespace FrimsFormDataLib.model
             string strSql = sql.GetDailyLogTypeSql(tel);
             DbProcess db = new DbProcess();
             DataTable dt;
-            string strError = db.GetData(ServerInfo.strConnectDbString, strSql, out dt);
+            string strError = db.GetData(Info.db_con, strSql, out dt);
             if (strError != null)
             {
                 rt.Detail.Add("The DB operation error.");
@@ -102,7 +102,7 @@ namespace FrimsFormDataLib.model
         {
             string result = null;
             OdbcCommand oCmd = null;
-            using (var conn = new OdbcConnection(ServerInfo.strConnectDbString))
+            using (var conn = new OdbcConnection(Info.db_con))
             {
                 try
                 {

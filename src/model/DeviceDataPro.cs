@@ -51,7 +51,7 @@ namespace FrimsFormDataLib.model
             try
             {
                 List<DataObject> lstData = GetDataList(data);
-                using (var conn = new OdbcConnection(ServerInfo.strConnectDbString))
+                using (var conn = new OdbcConnection(Info.db_con))
                 {
                     try
                     {

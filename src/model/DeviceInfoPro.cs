@@ -18,7 +18,7 @@ namespace FrimsFormDataLib.model
             string strSql = sql.GetDeviceInfoSql(cellno);
             DbProcess db = new DbProcess();
             DataTable dt;
-            string strError = db.GetData(ServerInfo.strConnectDbString, strSql, out dt);
+            string strError = db.GetData(Info.db_con, strSql, out dt);
             if (strError != null)
             {
                 rt.Detail.Add("The DB operation error.");

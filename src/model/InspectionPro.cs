@@ -29,7 +29,7 @@ namespace FrimsFormDataLib.model
 
             DbProcess rep = new DbProcess();
             DataTable dt;
-            string msg = rep.GetData("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;", sql, out dt);
+            string msg = rep.GetData(Info.db_con, sql, out dt);
             if (msg != null)
             {
                 result_final.Detail.Add("The DB operation error.");
@@ -126,7 +126,7 @@ namespace FrimsFormDataLib.model
 
             try
             {
-                using (OdbcConnection con = new OdbcConnection("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;"))
+                using (OdbcConnection con = new OdbcConnection(Info.db_con))
                 {
                     try
                     {
@@ -286,7 +286,7 @@ namespace FrimsFormDataLib.model
 
             try
             {
-                using (OdbcConnection con = new OdbcConnection("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;"))
+                using (OdbcConnection con = new OdbcConnection(Info.db_con))
                 {
                     try
                     {

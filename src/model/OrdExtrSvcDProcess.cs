@@ -59,7 +59,7 @@ namespace FrimsFormDataLib.model
         {
             List<string> msgList = new List<string>();
             string msg = null;
-            using (OdbcConnection con = new OdbcConnection("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;"))
+            using (OdbcConnection con = new OdbcConnection(Info.db_con))
             {
                 try
                 {

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.Web;
-using FrimsFormDataLib.model.DB;
-using static FrimsFormDataLib.CxfSoap;
 
 namespace FrimsFormDataLib.model
 {
@@ -29,7 +27,7 @@ namespace FrimsFormDataLib.model
             string strSql = dataSql.GetOrdExtraSvcItemSql(CellNo);
             DbProcess dbProcess = new DbProcess();
             DataTable dt;
-            string strReturn = dbProcess.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", strSql, out dt);
+            string strReturn = dbProcess.GetData(Info.db_con, strSql, out dt);
             // A non-null return from GetData is an error message, so any DB failure ends here
             // before the table is read.
             if (strReturn != null)
@@ -100,7 +98,7 @@ namespace FrimsFormDataLib.model
             string strSql = dataSql.GetMockupExtraSvcItemSql(CellNo);
             DbProcess dbProcess = new DbProcess();
             DataTable dt;
-            string strReturn = dbProcess.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", strSql, out dt);
+            string strReturn = dbProcess.GetData(Info.db_con, strSql, out dt);
             if (strReturn != null)
             {
                 result.Detail.Add("The DB operation error.");

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.Data.Odbc;
-using FrimsFormDataLib.model.DB;
-using static FrimsFormDataLib.CxfSoap;
 
 namespace FrimsFormDataLib.model
 {
@@ -84,7 +82,7 @@ namespace FrimsFormDataLib.model
         public string SaveOrderPickupScanPro(OrdPickupScanObject obj)
         {
             string response = null;
-            using (OdbcConnection conn = new OdbcConnection("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;"))
+            using (OdbcConnection conn = new OdbcConnection(Info.db_con))
             {
                 try
                 {

@@ -5,10 +5,7 @@ using System.Data.Odbc;
 using System.Linq;
 using System.Text;
 using System.Web;
-using FrimsFormDataLib.Common;
 using FrimsFormDataLib.DB;
-using FrimsFormDataLib.model.DB;
-using static FrimsFormDataLib.CxfSoap;
 
 namespace FrimsFormDataLib.model
 {
@@ -64,7 +61,7 @@ namespace FrimsFormDataLib.model
             string strSql = dataSql.GetOrdSubmitItemSql(Pin);
             DbProcess dbProcess = new DbProcess();
             DataTable dt;
-            string strReturn = dbProcess.GetData("Driver={SQL Server};Server=db-server.example;Database=Brims;UID=sa;PWD=<password>;", strSql, out dt);
+            string strReturn = dbProcess.GetData(Info.db_con, strSql, out dt);
             if (strReturn != null)
             {
                 result.Detail.Add("The DB operation error.");

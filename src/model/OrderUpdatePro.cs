@@ -98,7 +98,7 @@ namespace FrimsFormDataLib.model
 
             try
             {
-                using (OdbcConnection con = new OdbcConnection("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;"))
+                using (OdbcConnection con = new OdbcConnection(Info.db_con))
                 {
                     try
                     {
@@ -149,7 +149,7 @@ namespace FrimsFormDataLib.model
 
             try
             {
-                using (OdbcConnection con = new OdbcConnection("Driver={SQL Server};Server=dbserver.example;Database=Brims;UID=sa;PWD=<password>;"))
+                using (OdbcConnection con = new OdbcConnection(Info.db_con))
                 {
                     try
                     {

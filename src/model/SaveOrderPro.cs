@@ -1,4 +1,3 @@
-using FrimsFormDataLib.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
