@@ -556,7 +556,7 @@ namespace FrimsFormDataLib
     internal class Info
     {
         public static string msg = null;
-        public static string db_con = "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>;";
+        public static string db_con = System.Configuration.ConfigurationManager.AppSettings["db_con"] ?? "Driver={SQL Server};Server=frims-data.example;Database=Brims;UID=sa;PWD=<password>;";
         public static string AS400_CON = "Driver={iSeries Access ODBC DRIVER};System=203.0.113.10;DSN=AS400;UID=USER_A;PWD=<password>;Protocol=TCPIP";
 
         public static string LOG_TEXT_FILE = "LOG_HST_TEXT";
