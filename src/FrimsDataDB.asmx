@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="FrimsDataDB.asmx.cs" Class="FrimsFormDataLib.FrimsDataDB" %>
