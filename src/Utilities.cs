@@ -320,6 +320,7 @@ namespace FrimsFormDataLib
             else if (type == "System.Int64") val = GetLongValue(dr, columnName);
             else if (type == "System.Double") val = GetDoubleValue(dr, columnName);
             else if (type == "System.DateTime") val = GetDateTimeValue(dr, columnName);
+            else if (type == "System.Boolean") val = GetBoolValue(dr, columnName);
             else val = GetStringValue(dr, columnName);
             return val;
         }

@@ -58,6 +58,7 @@ namespace FrimsFormDataLib.formdata
             if (webRequestContext.Headers.Count > 0)
             {
                 cellNo = GetHeaderData(result, webRequestContext, "CellNo");
+                methodName = GetHeaderData(result, webRequestContext, "MethodName");
                 if (string.IsNullOrEmpty(cellNo))
                     result.Detail.Add(DataInfo.ERR_WRONG_HEADER_DATA);
             }
@@ -298,6 +299,7 @@ namespace FrimsFormDataLib.formdata
             if (webRequestContext.Headers.Count > 0)
             {
                 cellNo = GetHeaderData(result, webRequestContext, "CellNo");
+                methodName = GetHeaderData(result, webRequestContext, "MethodName");
                 if (string.IsNullOrEmpty(cellNo))
                     result.Detail.Add(DataInfo.ERR_WRONG_HEADER_DATA);
             }

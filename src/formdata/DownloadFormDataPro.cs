@@ -18,6 +18,8 @@ namespace FrimsFormDataLib.formdata
             {
                 if (obj.Method == DataInfo.LOG_IN_PRO)
                 {
+                    DBAsset asset = new DBAsset();
+                    asset.LogInProcess(result, obj.userObj, DataInfo.GetData("User", obj.parser.Parameters), DataInfo.GetData("Pswd", obj.parser.Parameters));
                 }
                 else if (obj.Method == DataInfo.LOG_OFF_PRO)
                 {

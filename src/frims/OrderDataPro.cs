@@ -211,7 +211,7 @@ namespace FrimsFormDataLib.frims
 
         public void SetOrderProdDtl(DataRow dr, OrderDetail obj)
         {
-            long ORTPID = (long)Utilities.GetValue(dr, "ORTPID");
+            long ORTPID = Utilities.GetLongValue(dr, "ORTPID");
             if (ORTPID > 0)
             {
                 OrderProdDtl tmp = new OrderProdDtl();

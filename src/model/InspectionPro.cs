@@ -98,7 +98,7 @@ namespace FrimsFormDataLib.model
                     List<string> errorList = UploadData(data);
                     if (errorList.Count > 0)
                     {
-                        result_final = Info.GetResult(errorList);
+                        return Info.GetResult(errorList);
                     }
                 }
                 catch (Exception ex)
@@ -259,7 +259,7 @@ namespace FrimsFormDataLib.model
                     List<string> errorList = UploadHxData(data);
                     if (errorList.Count > 0)
                     {
-                        result_final = Info.GetResult(errorList);
+                        return Info.GetResult(errorList);
                     }
                 }
                 catch (Exception ex)

@@ -63,7 +63,7 @@ namespace FrimsFormDataLib.model
             OrdExtrSvcItemObject result = new OrdExtrSvcItemObject();
             result.Oesi_Id = dr["OESI_ID"].ToString().TrimEnd();
             result.Oesi_Name = dr["OESI_Name"].ToString().TrimEnd();
-            result.Oesi_Name_Fr = dr["OESI_Name_Fr"].ToString().TrimEnd();
+            result.Oesi_Name_Fr = Utilities.GetStringValue(dr, "OESI_Name_Fr");
             result.Oesi_Type = dr["OESI_Type"].ToString().TrimEnd();
             result.Oesi_Addday = dr["OESI_AddDay"].ToString().TrimEnd();
             result.Oesi_Note = dr["OESI_Note"].ToString().TrimEnd();

@@ -205,7 +205,7 @@ namespace FrimsFormDataLib.model
             }
 
             checkToken = SaveStatusProcess(str2);
-            return Info.GetResult(checkToken, "");
+            return Info.GetResult(checkToken == "OK" ? null : checkToken, checkToken);
         }
 
 
@@ -239,7 +239,7 @@ namespace FrimsFormDataLib.model
 
             checkToken = SaveStatusProcessTogether(str2);
 
-            return Info.GetResult(checkToken, "");
+            return Info.GetResult(checkToken == "OK" ? null : checkToken, checkToken);
         }
 
         private string SaveStatusProcessTogether(string str2)
