@@ -112,4 +112,15 @@ namespace FrimsFormDataLib.Tests
             return Encrypt(256, Db.AssetId + "," + token + ",123");
         }
     }
+
+    static class Expect
+    {
+        /// <summary>
+        /// Asserts the Result's Title is OK, showing its Detail when it is not.
+        /// </summary>
+        public static void Ok(Result result)
+        {
+            Assert.True(result.Title == "OK", string.Join(" | ", result.Detail));
+        }
+    }
 }
