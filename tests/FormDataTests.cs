@@ -152,7 +152,7 @@ namespace FrimsFormDataLib.Tests
         {
             Assert.Equal(Error("Header Data Error."), Post("UploadFormData", Form("Method", "UPL_FD_GPS_DATA", "GPS_DATA", Gps), null));
             Assert.Equal(Error("Permission Denied."), Post("UploadFormData", Form("Method", "UPL_FD_GPS_DATA", "GPS_DATA", Gps), "5550000000"));
-            Assert.Equal(Error("Wrong Method."), Post("UploadFormData", Form("Method", "UPL_FD_SCAN_PICKUP")));
+            Assert.Equal(Error("Wrong Method."), Post("UploadFormData", Form("Method", "UPL_FD_UNKNOWN")));
             Assert.Equal(Error("Wrong Method."), Post("DownloadFormData", Form("Method", "UPL_FD_GPS_DATA")));
             Assert.Equal(Error("No Upload File"), Post("UploadFormData", Form("Method", "UPL_FD_DOC_CAPTURE", "DOC_DATA", "2,Unit 12")));
             Assert.Equal(Error("Upload Item Data Error"), Post("UploadFormData", WithFile(Form("Method", "UPL_FD_DOC_CAPTURE", "DOC_DATA", "2"), "doc.jpg", "jpeg")));
