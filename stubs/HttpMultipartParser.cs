@@ -1,5 +1,6 @@
 // Stand-in for the HttpMultipartParser package, which NuGet here does not serve: only the members
 // this project calls. The parsing itself is done by MultipartReader of Microsoft.AspNetCore.WebUtilities.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -34,9 +35,9 @@ namespace HttpMultipartParser
         {
             var body = new MemoryStream();
             stream.CopyTo(body);
-            string text = Encoding.UTF8.GetString(body.ToArray());
-            int end = text.IndexOf('\n');
-            string firstLine = (end < 0 ? text : text.Substring(0, end)).TrimEnd('\r');
+            byte[] bytes = body.GetBuffer();
+            int end = Array.IndexOf(bytes, (byte)'\n', 0, (int)body.Length);
+            string firstLine = Encoding.UTF8.GetString(bytes, 0, end < 0 ? (int)body.Length : end).TrimEnd('\r');
             if (!firstLine.StartsWith("--") || firstLine.Length < 3)
                 throw new InvalidDataException("The body is not multipart form data.");
 
