@@ -2,7 +2,8 @@
 # Stand-in for the SQL Server that holds Brims and MinovioMobile: PostgreSQL, reached through
 # unixODBC and psqlODBC under the driver name "SQL Server". Starts the cluster, registers the
 # driver name, creates the login and the databases brims and minoviomobile (schema dbo, on the
-# search_path) and loads db/<name>.sql into a database when it is created. Safe to run again.
+# search_path) and loads db/<name>.sql into a database when it is created. In brims it adds the
+# implicit varchar-to-bigint cast SQL Server makes (OD_UnitId=Asset_ID). Safe to run again.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
@@ -25,3 +26,7 @@ for db in brims minoviomobile; do
         PGPASSWORD=frims psql -h 127.0.0.1 -U frims -d "$db" -v ON_ERROR_STOP=1 -q -f "db/$db.sql"
     fi
 done
+
+if [ -z "$(psql_admin "-d brims -c \"select 1 from pg_cast where castsource='varchar'::regtype and casttarget='bigint'::regtype\"")" ]; then
+    psql_admin "-d brims -c \"create cast (varchar as bigint) with inout as implicit\""
+fi

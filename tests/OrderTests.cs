@@ -100,7 +100,9 @@ namespace FrimsFormDataLib.Tests
 
             DataTable queued = WaitForAS400(4);
             Assert.Equal(4, queued.Rows.Count);
-            Assert.EndsWith("','10002','1','70','P','SIGN,J. Doe','202512131000')", (string)queued.Rows[0]["UA_SQL"]);
+            foreach (DataRow row in queued.Rows)
+                Assert.Equal("7", row["UA_TYPE"]);
+            Assert.EndsWith("VALUES ('7','10002','1','70','P','SIGN,J. Doe','202512131000')", (string)queued.Rows[0]["UA_SQL"]);
             Assert.Equal("update FRIMS.QORDS set QARVDT='20251213', QARVTM='1000' where QDIV#='70' and QSAORD='10001' and QSASEQ='1' and QPDFLG='P' and QARVTM='0'", queued.Rows[1]["UA_SQL"]);
             Assert.StartsWith("update FRIMS.QORDS set QCOMDT='20251213', QCOMTM='1000' where QDIV#='70' and QSAORD='10002'", (string)queued.Rows[2]["UA_SQL"]);
             Assert.StartsWith("update FRIMS.QORDS set QDEPDT='20251213', QDEPTM='1000' where QDIV#='70' and QSAORD='10003' and QSASEQ='1' and QPDFLG='P' and QDEPTM='0';update FRIMS.QORDS set QCOMDT=", (string)queued.Rows[3]["UA_SQL"]);
