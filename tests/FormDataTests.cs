@@ -131,6 +131,8 @@ namespace FrimsFormDataLib.Tests
             Assert.Equal(1L, Db.Scalar("select count(*) from DevHist where Asset_ID = 700 and Pin = '1234' and Token = ?", token));
             Assert.Equal(Error("The login data is not correct!"), Post("DownloadFormData", Form("Method", "LOG_IN_PRO", "User", "driver", "Pswd", "wrong")));
             Assert.Equal(Ok, Post("DownloadFormData", Form("Method", "LOG_OFF_PRO")));
+            Assert.Equal(0L, Db.Scalar("select count(*) from MngToken where Asset_ID = 700"));
+            Assert.Equal(1L, Db.Scalar("select count(*) from DevHist where Asset_ID = 700 and Pin = ? and Status = '0'", Db.Cell));
         }
 
         [Fact]

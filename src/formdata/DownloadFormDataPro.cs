@@ -23,6 +23,9 @@ namespace FrimsFormDataLib.formdata
                 }
                 else if (obj.Method == DataInfo.LOG_OFF_PRO)
                 {
+                    string ret = new DBAsset().LogoutRecord(obj.userObj.Asset_ID, null, obj.CellNo, 0);
+                    if (ret != "OK")
+                        result.Detail.Add(ret);
                 }
                 else
                     result.Detail.Add(DataInfo.ERR_WRONG_METHOD);

@@ -279,7 +279,7 @@ namespace FrimsFormDataLib.frims
             }
             return ret;
         }
-        string LogoutRecord(string assetId, string token, string tel, int flg)
+        public string LogoutRecord(string assetId, string token, string tel, int flg)
         {
             Info.msg = "OK";
             OdbcConnection conn = null;
