@@ -98,13 +98,21 @@ namespace FrimsFormDataLib.Tests
         }
 
         [Fact]
-        public void ACompletedOrderKeepsItsFile()
+        public void ACompletedOrderSavesItsStatusItsSubmitDataAndItsFile()
         {
             string name = "pod-" + Guid.NewGuid() + ".jpg";
+            OrderTests.AddOrder(9001);
+            string status = "[" + OrderTests.Update(9001, "1", "0", "1", "0", "") + "]";
+            string submit = "[{\"ordId\":9001,\"dtUpate\":\"\\/Date(1765620000000)\\/\",\"datas\":[{\"osiTag\":\"TEMP\",\"osiId\":12,\"strValue\":\"3C\"}]}]";
 
-            Assert.Equal(Ok, Post("UploadFormData", WithFile(Form("Method", "UPL_FD_ORD_COMPLETED", "OrderStatus", "9001,3"), name, "proof")));
+            Assert.Equal(Ok, Post("UploadFormData", WithFile(Form("Method", "UPL_FD_ORD_COMPLETED", "Id", "9001", "OrderStatus", status, "OrderSubmit", submit), name, "proof")));
 
             Assert.Equal("proof", File.ReadAllText(name));
+            File.Delete(name);
+            Assert.Equal(new DateTime(2025, 12, 13, 10, 0, 0), Db.Scalar("select OD_Comp_Date from OrderDetail where OD_ID = 9001"));
+            Assert.Equal(1L, Db.Scalar("select count(*) from OrderSubmitData where OD_ID = 9001 and OSI_ID = 12 and OSD_Value = '3C'"));
+            Assert.StartsWith("update FRIMS.QORDS set QCOMDT='20251213'", (string)OrderTests.WaitForAS400(1).Rows[0]["UA_SQL"]);
+            Assert.Matches("^{\"Detail\":\\[\".+\"],\"Title\":\"Error\"}$", Post("UploadFormData", WithFile(Form("Method", "UPL_FD_ORD_COMPLETED", "OrderStatus", "{oops"), name, "proof")));
             File.Delete(name);
             Assert.Equal(Error("No Upload File"), Post("UploadFormData", Form("Method", "UPL_FD_ORD_COMPLETED", "OrderStatus", "9001,3")));
         }

@@ -14,7 +14,7 @@ namespace FrimsFormDataLib.Tests
             Db.Reset();
         }
 
-        static void AddOrder(long id)
+        internal static void AddOrder(long id)
         {
             Db.Exec("insert into OrderDetail (OD_ID, OD_DepartId, OD_OrderNo, OD_SeqId, OD_UnitId, OD_Company, OD_TWgt, OD_OrderTime, OD_UpdateTime) values (?, ?, ?, ?, ?, ?, ?, ?, ?)",
                 id, (short)70, id + 1000, (short)1, "700", "Maple Foods", 1200.5, DateTime.Now, new DateTime(2026, 1, 1));
@@ -63,14 +63,14 @@ namespace FrimsFormDataLib.Tests
             Assert.StartsWith("Input string", service.UploadGetOrderData(Db.Cell, "x").Detail[0]);
         }
 
-        static string Update(long id, string status, string arrived, string completed, string departed, string datas)
+        internal static string Update(long id, string status, string arrived, string completed, string departed, string datas)
         {
             return "{\"id\":\"" + id + "\",\"status\":\"" + status + "\",\"arrived\":\"" + arrived + "\",\"completed\":\"" + completed
                 + "\",\"departed\":\"" + departed + "\",\"updatetime\":\"\\/Date(1765620000000)\\/\",\"departid\":\"70\",\"orderno\":\""
                 + (id + 1000) + "\",\"seqid\":\"1\",\"type\":\"P\",\"datas\":[" + datas + "]}";
         }
 
-        static DataTable WaitForAS400(int count)
+        internal static DataTable WaitForAS400(int count)
         {
             for (int i = 0; i < 100 && (long)Db.Scalar("select count(*) from UptoAS400") < count; i++)
                 Thread.Sleep(100);

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 using HttpMultipartParser;
 
+using FrimsFormDataLib.model;
+
 namespace FrimsFormDataLib.formdata
 {
     public class OrderCompleted
@@ -39,8 +41,25 @@ namespace FrimsFormDataLib.formdata
                     for (int i = 0; i < iCnt; i++)
                     {
                         Item item = items[i];
-
-
+                        String answer = "OK";
+                        if (item.Name == OrderStatus)
+                            answer = new OrderUpdatePro().SaveStatusProcess(item.Data);
+                        else if (item.Name == OrderSubmit)
+                        {
+                            OrdSubmitItemProcess submit = new OrdSubmitItemProcess();
+                            List<SubmitDataObj> list = new List<SubmitDataObj>();
+                            answer = submit.ParserSubmitData(item.Data, list);
+                            if (answer == "OK")
+                                answer = submit.SaveSubmitDataDB(list);
+                        }
+                        else if (item.Name == OrderExtra)
+                        {
+                            Result extra = new OrdExtrSvcDProcess().UploadOrdExtrSvcData(obj.CellNo, item.Data, obj.Id);
+                            if (extra.Title != "OK")
+                                result.Detail.AddRange(extra.Detail);
+                        }
+                        if (answer != "OK")
+                            result.Detail.Add(answer);
                     }
                 }
             }

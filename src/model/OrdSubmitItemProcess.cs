@@ -163,7 +163,7 @@ namespace FrimsFormDataLib.model
         /// Parsed entries are appended to the caller's list; on an exception the list is left
         /// unchanged and the message is returned.
         /// </summary>
-        private string ParserSubmitData(string str2,List<SubmitDataObj> list)
+        public string ParserSubmitData(string str2,List<SubmitDataObj> list)
         {
             string strResponse = "OK";
             try
@@ -183,7 +183,7 @@ namespace FrimsFormDataLib.model
         /// <summary>
         /// Returns "OK" or the exception message, kept in the shared Info.msg.
         /// </summary>
-        private string SaveSubmitDataDB(List<SubmitDataObj> list)
+        public string SaveSubmitDataDB(List<SubmitDataObj> list)
         {
             //save to database
             Info.msg = "OK";

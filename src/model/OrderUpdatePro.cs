@@ -209,7 +209,7 @@ namespace FrimsFormDataLib.model
         }
 
 
-        private string SaveStatusProcess(string str2)
+        public string SaveStatusProcess(string str2)
         {
 
             List<OrderUpdateObj> listObj = new List<OrderUpdateObj>();
