@@ -1,5 +1,8 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Reflection;
+using FrimsFormDataLib.model;
 using System.Threading;
 using Xunit;
 
@@ -84,7 +87,8 @@ namespace FrimsFormDataLib.Tests
             AddOrder(9001);
             AddOrder(9002);
             AddOrder(9003);
-            string data = "[" + Update(9001, "1", "1", "0", "0", "") + "," + Update(9002, "1", "0", "1", "0", "{\"osiTag\":\"SIGN\",\"osiId\":5,\"strValue\":\"J. Doe\"}")
+            AddOrder(9004);
+            string data = "[" + Update(9004, "1", "0", "0", "0", "") + "," + Update(9001, "1", "1", "0", "0", "") + "," + Update(9002, "1", "0", "1", "0", "{\"osiTag\":\"SIGN\",\"osiId\":5,\"strValue\":\"J. Doe\"}")
                 + "," + Update(9003, "1", "1", "1", "1", "") + "]";
 
             Result result = service.UpdateOrderStatus(Phone.Token(token), 6, data);
@@ -106,6 +110,27 @@ namespace FrimsFormDataLib.Tests
             Assert.Equal("update FRIMS.QORDS set QARVDT='20251213', QARVTM='1000' where QDIV#='70' and QSAORD='10001' and QSASEQ='1' and QPDFLG='P' and QARVTM='0'", queued.Rows[1]["UA_SQL"]);
             Assert.StartsWith("update FRIMS.QORDS set QCOMDT='20251213', QCOMTM='1000' where QDIV#='70' and QSAORD='10002'", (string)queued.Rows[2]["UA_SQL"]);
             Assert.StartsWith("update FRIMS.QORDS set QDEPDT='20251213', QDEPTM='1000' where QDIV#='70' and QSAORD='10003' and QSASEQ='1' and QPDFLG='P' and QDEPTM='0';update FRIMS.QORDS set QCOMDT=", (string)queued.Rows[3]["UA_SQL"]);
+        }
+
+        [Fact]
+        public void AS400UpdatesThatCannotBeQueuedAreKeptInTheRetryFile()
+        {
+            string file = SysInfo.instance.GetServerTemporaryPath().Replace('\\', '/') + "/OrderUpdate_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+            File.Delete(file);
+            FieldInfo dbCon = typeof(Result).Assembly.GetType("FrimsFormDataLib.Info").GetField("db_con");
+            dbCon.SetValue(null, Db.Brims.Replace("Port=5432", "Port=1"));
+            try
+            {
+                new SaveOrderUpdate().Save(Json.GetList<OrderUpdateObj>("[" + Update(9001, "2", "0", "0", "0", "") + "]"));
+                for (int i = 0; i < 100 && !(File.Exists(file) && new FileInfo(file).Length > 0); i++)
+                    Thread.Sleep(100);
+            }
+            finally
+            {
+                dbCon.SetValue(null, Db.Brims);
+            }
+
+            Assert.StartsWith("insert into Brims.dbo.UptoAS400 (UA_TYPE, UA_SQL, UA_DATE) values ('0','update FRIMS.QORDS set QDSPDT='", File.ReadAllText(file));
         }
 
         [Fact]

@@ -53,6 +53,8 @@ namespace FrimsFormDataLib.Tests
             DataTable logs = Db.Rows("select DL_Pin, DL_Type, DL_Day, DL_Stamp, DL_Note from DailyLog");
             Assert.Equal(new object[] { "1234", 4, "20251213", new DateTime(2025, 12, 13, 10, 0, 0), "full tank" }, logs.Rows[0].ItemArray);
             Assert.StartsWith("Upload Daily Log Error: ", service.UploadDailyLog(Db.Cell, "not json").Detail[0]);
+            string badStamp = "{\"DlPin\":\"1234\",\"DlStamp\":900000000000000}";
+            Assert.Equal("Error for saving Daily Log Data into FRIMS Database.", service.UploadDailyLog(Db.Cell, "[" + badStamp + ",{\"DlPin\":\"1234\",\"DlStamp\":1765620000000}]").Detail[0]);
         }
 
         [Fact]
@@ -85,6 +87,18 @@ namespace FrimsFormDataLib.Tests
             Assert.Equal(new object[] { 700L, 5001, 4, "ON", 1179999L, "second" }, scans.Rows[0].ItemArray);
             Assert.Single(scans.Rows);
             Assert.StartsWith("OrderPickupScan Error: ", service.UploadOrdPickupScanData(Db.Cell, "not json").Detail[0]);
+
+            Db.Exec("alter table OrderPickupScan add constraint OPS_Pcs_Counted check (OPS_Pcs > 0)");
+            try
+            {
+                string error = "Error for saving Order Pickup Scan Data into FRIMS Database.";
+                Assert.Equal(error, service.UploadOrdPickupScanData(Db.Cell, Scan(1200000, "update").Replace("\"OrdPcs\":4", "\"OrdPcs\":0")).Detail[0]);
+                Assert.Equal(error, service.UploadOrdPickupScanData(Db.Cell, Scan(1200000, "insert").Replace("\"OrdPcs\":4", "\"OrdPcs\":0").Replace("5001", "5002")).Detail[0]);
+            }
+            finally
+            {
+                Db.Exec("alter table OrderPickupScan drop constraint OPS_Pcs_Counted");
+            }
         }
 
         [Fact]
@@ -96,6 +110,7 @@ namespace FrimsFormDataLib.Tests
 
             Assert.Equal("{\"DataName\":\"DMG\",\"NameEn\":\"Damaged\",\"NameFr\":\"Endommage\"}", service.GetSelectItemData(cell, "5").Detail[0]);
             Assert.Equal("No Select Data for paramerter.", service.GetSelectItemData(cell, "6").Detail[0]);
+            Assert.Equal("Permission Denied.", service.GetSelectItemData(Phone.Encrypt(256, "5550000000"), "5").Detail[0]);
             Assert.Equal("The DB operation error.", service.GetSelectItemData(cell, "five").Detail[0]);
             Assert.Equal("{\"Phone\":\"5557654321\",\"Email\":\"ops@example.com\",\"Body\":\"Load ready\"}", service.GetNoticeSmsInfo(cell, "3").Detail[0]);
             Assert.Equal("Permission Denied.", service.GetNoticeSmsInfo(Phone.Encrypt(256, "5550000000"), "3").Detail[0]);

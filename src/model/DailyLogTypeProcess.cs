@@ -34,7 +34,7 @@ namespace FrimsFormDataLib.model
                 List<DailyLogObject> list = Json.GetList<DailyLogObject>(data);
                 foreach (var obj in list)
                 {
-                    logStr = InsertDailyLogPro(obj);
+                    logStr = InsertDailyLogPro(obj) ?? logStr;
                 }
             }
             catch (Exception ex)

@@ -124,7 +124,7 @@ namespace FrimsFormDataLib.model
         private void AddParameters(OdbcCommand cmd, DataObject obj)
         {
             string dtStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            string val = obj.Data;
+            string val = obj.Data ?? "";
             if (val.Length > 500) val = val.Substring(0, 500);
             string type = obj.Type ?? "";
             string id = obj.Id ?? "";

@@ -74,7 +74,7 @@ namespace FrimsFormDataLib.model
                 msg = InsertExtrSvcPro(con, list, para);
                 if (msg != null)
                 {
-                    msgList.Add("{\"Key\":\"DB\",\"Id\":\""+para+"\",\"Msg\":\"" + msg + "\"}");
+                    msgList.Add("{\"Key\":\"DB\",\"Id\":\""+System.Web.HttpUtility.JavaScriptStringEncode(para)+"\",\"Msg\":\"" + msg + "\"}");
 
                 }
             }
@@ -88,6 +88,8 @@ namespace FrimsFormDataLib.model
             string msg = null;
             List<string> sqlList = GetInsertExtrSvcSqls(list, para);
             DbProcess db = new DbProcess();
+            // One transaction, so a failed row leaves none of the upload's rows behind.
+            db.SetData(conn, "BEGIN TRANSACTION");
             foreach (string sql in sqlList)
             {
                 msg = db.SetData(conn, sql);
@@ -96,6 +98,7 @@ namespace FrimsFormDataLib.model
                     break;
                 }
             }
+            db.SetData(conn, msg == null ? "COMMIT TRANSACTION" : "ROLLBACK TRANSACTION");
             return msg;
 
         }

@@ -124,13 +124,13 @@ namespace FrimsFormDataLib.model
                         long iTimeDif = obj.ScanTime - dbTime;
                         // When the gap is 180000 or more, nothing is written and success is still
                         // returned.
-                        if (iTimeDif < 180000L) UpdateOrderPickupScanPro(conn, obj);
+                        if (iTimeDif < 180000L) response = UpdateOrderPickupScanPro(conn, obj);
                     }
                     else
                     {
-                        // Errors from the insert or update are returned as strings and are not
-                        // passed back up from here.
-                        InsertOrderPickupScanPro(conn, obj);
+                        // Errors from the insert or update are returned as strings and passed
+                        // back up from here.
+                        response = InsertOrderPickupScanPro(conn, obj);
                     }
                 }
                 catch (Exception ex)

@@ -197,11 +197,12 @@ namespace FrimsFormDataLib.model
                 //save data one by one
                 foreach (SubmitDataObj obj in list)
                 {
+                    // An order with no data has nothing to insert.
+                    if (obj.datas.Count == 0) continue;
                     // The SQL holds one insert per data entry, and each entry adds four positional
                     // parameters in the same order, so the counts must match.
                     string insertSql = GetInsertSubmitDataSql(obj);
-                    // All entries of one order go in a single batch; an order with no data builds
-                    // empty SQL and fails on ExecuteNonQuery.
+                    // All entries of one order go in a single batch.
                     command = new OdbcCommand(insertSql, connection);
                     foreach (SubmitDatas data in obj.datas)
                     {

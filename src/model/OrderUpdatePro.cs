@@ -337,10 +337,14 @@ namespace FrimsFormDataLib.model
                 {
                     List<object> updateValues = new List<object>();
                     string updateSql = GetUpdateOrderStatusSql(obj, updateValues);
-                    odbcCommand = new OdbcCommand(updateSql, odbcConnection);
-                    AddParameters(odbcCommand, updateValues);
-                    odbcCommand.ExecuteNonQuery();
-                    odbcCommand.Dispose();
+                    // With no status field set the update has no set clause and no value.
+                    if (updateValues.Count > 0)
+                    {
+                        odbcCommand = new OdbcCommand(updateSql, odbcConnection);
+                        AddParameters(odbcCommand, updateValues);
+                        odbcCommand.ExecuteNonQuery();
+                        odbcCommand.Dispose();
+                    }
 
                     foreach (SubmitDatas smData in obj.datas)
                     {

@@ -14,7 +14,7 @@ namespace FrimsFormDataLib.model
         List<string> restList;
 
         Dictionary<long, string> dict;
-        List<OrderSubmitItemObj> osiList;
+        List<OrderSubmitItemObj> osiList = new List<OrderSubmitItemObj>();
         public void Save(List<OrderUpdateObj> orderList)
         {
             this.orderList = orderList;
@@ -44,14 +44,26 @@ namespace FrimsFormDataLib.model
             try
             {
                 MyConnection = new OdbcConnection(Info.db_con);
-                MyConnection.Open();
-                osiList = pro.GetOrderSubmitItems(MyConnection, listObj[0].departid);
-                string cid = pro.GetCustomerId(MyConnection, listObj[0].id);
+                string cid = "0";
+                try
+                {
+                    MyConnection.Open();
+                    osiList = pro.GetOrderSubmitItems(MyConnection, listObj[0].departid);
+                    cid = pro.GetCustomerId(MyConnection, listObj[0].id);
+                }
+                catch (Exception ex)
+                {
+                    // The batch still goes to SaveString, which keeps each statement it cannot
+                    // write in restList for the retry file.
+                    Info.msg = ex.Message;
+                }
 
                 foreach (OrderUpdateObj obj in listObj)
                 {
                     string strUpdate = GetUpdateOrderStatusSqlForAS400(obj);
-                    pro.SaveString(MyConnection, cid, strUpdate, restList);
+                    // With no status field set there is no set clause, so nothing is queued.
+                    if (!strUpdate.EndsWith(" set "))
+                        pro.SaveString(MyConnection, cid, strUpdate, restList);
 
                     if (obj.completed == "1")
                     {

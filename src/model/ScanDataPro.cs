@@ -133,7 +133,7 @@ namespace FrimsFormDataLib.model
                     }
                     catch (Exception ex)
                     {
-                        restList.Add("{\"Key\":\"DB\",\"Id\":\"" + obj.Qsaord + "\",\"Msg\":\"" + ex.Message + "\"}");
+                        restList.Add("{\"Key\":\"DB\",\"Id\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(obj.Qsaord) + "\",\"Msg\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(ex.Message) + "\"}");
                     }
                     finally
                     {

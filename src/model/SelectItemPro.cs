@@ -34,6 +34,11 @@ namespace FrimsFormDataLib.model
             string cellno = key.Decryption(256, data);
 
             BasicUserPro iPro = new BasicUserPro();
+            iPro.CheckUser(retObj, cellno, out userObj);
+            if (retObj.Detail.Count > 0)
+            {
+                return retObj;
+            }
 
             return GetSelectItem(para);
         }
