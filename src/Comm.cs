@@ -66,7 +66,7 @@ namespace FrimsFormDataLib
                     var ni = 1;
                     while (File.Exists(filename))
                     {
-                        filename = AddSuffix(filename, ni.ToString() ?? "");
+                        filename = AddSuffix(Path.Combine(path, Path.GetFileName(file.FileName)), ni.ToString() ?? "");
                         ni += 1;
                     }
                     try
@@ -203,8 +203,7 @@ namespace FrimsFormDataLib
             long localOffset = GetLocalOffset();
             DateTime localTime = ConvertJavaMiliSecondToLocalDateTime(javaMS);
             long diff = zoneMS - localOffset;
-            int hours = (int)(diff / 3600000L);
-            DateTime zoneTime = localTime.AddHours(hours);
+            DateTime zoneTime = localTime.AddMilliseconds(diff);
             return zoneTime;
         }
 
@@ -240,13 +239,9 @@ namespace FrimsFormDataLib
         public static DateTime ConvertUtcDateTimeToServerLocalTime(DateTime utcDt)
         {
             TimeZone zone = TimeZone.CurrentTimeZone;
-            DateTime now = DateTime.Now;
-            TimeSpan offset = zone.GetUtcOffset(now);
+            DateTime local = zone.ToLocalTime(utcDt);
+            TimeSpan offset = zone.GetUtcOffset(local);
             long offsetMs = (long)offset.TotalMilliseconds;
-            if (zone.IsDaylightSavingTime(now))
-            {
-                offsetMs -= 3600000L;
-            }
 
             DateTime serverTime = utcDt.AddMilliseconds(offsetMs);
             return serverTime;
@@ -256,9 +251,9 @@ namespace FrimsFormDataLib
         {
             DateTime serverTime = ConvertUtcDateTimeToServerLocalTime(utcDt);
             TimeZone zone = TimeZone.CurrentTimeZone;
-            TimeSpan offset = zone.GetUtcOffset(DateTime.Now);
+            TimeSpan offset = zone.GetUtcOffset(zone.ToLocalTime(utcDt));
             long offsetMs = (long)offset.TotalMilliseconds;
-            long diff = offsetMs - lngLclZone;
+            long diff = lngLclZone - offsetMs;
             return serverTime.AddMilliseconds(diff);
         }
 
@@ -778,7 +773,7 @@ namespace FrimsFormDataLib
             if (mError != null)
                 return mError;
 
-            Log.Write(logFile, message);
+            mError = Log.Write(logFile, message);
             return mError;
         }
 
@@ -789,7 +784,7 @@ namespace FrimsFormDataLib
             if (mError != null)
                 return mError;
 
-            Log.Write(logFile, string.Empty);
+            mError = Log.Write(logFile, string.Empty);
             return mError;
         }
 
@@ -800,7 +795,7 @@ namespace FrimsFormDataLib
             if (mError != null)
                 return mError;
 
-            Log.Write(logFile, DOUBLE_DASHED_LINE);
+            mError = Log.Write(logFile, DOUBLE_DASHED_LINE);
             return mError;
         }
 

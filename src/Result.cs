@@ -18,7 +18,6 @@ namespace FrimsFormDataLib
         ~Result()
         {
             Title = null;
-            Detail.Clear();
             Detail = null;
         }
     }

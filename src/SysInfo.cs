@@ -43,8 +43,8 @@ namespace FrimsFormDataLib
         {
             if (PROJECT_PATH == null)
             {
-                // CodeBase is a URI string, so the directory part keeps its file: prefix.
-                PROJECT_PATH = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                // CodeBase is a URI string, so its local path gives the directory.
+                PROJECT_PATH = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             }
             return PROJECT_PATH;
         }

@@ -124,7 +124,7 @@ namespace FrimsFormDataLib
             {
                 Directory.CreateDirectory(mPath);
                 System.Security.AccessControl.DirectorySecurity rule = Directory.GetAccessControl(mPath);
-                rule.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule("Everyone",
+                rule.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().User,
                     System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
                 Directory.SetAccessControl(mPath, rule);
             }
@@ -229,9 +229,9 @@ namespace FrimsFormDataLib
                             if (!Convert.IsDBNull(dr[i]))
                             {
                                 string value = dr[i].ToString();
-                                if (value.Contains(","))
+                                if (value.Contains(",") || value.Contains("\"") || value.Contains("\n"))
                                 {
-                                    value = string.Format("\"{0}\"", value);
+                                    value = string.Format("\"{0}\"", value.Replace("\"", "\"\""));
                                     sw.Write(value);
                                 }
                                 else
@@ -298,8 +298,8 @@ namespace FrimsFormDataLib
         {
             if (string.IsNullOrEmpty(value)) return string.Empty;
 
-            byte[] encoded = System.Text.Encoding.ASCII.GetBytes(value);
-            string nv = Convert.ToBase64String(encoded);
+            byte[] decoded = Convert.FromBase64String(value);
+            string nv = System.Text.Encoding.ASCII.GetString(decoded);
             return nv;
         }
 

@@ -6,8 +6,6 @@ namespace FrimsFormDataLib
 {
     public class WriteDataToFile
     {
-        static StreamWriter streamWriter;
-
         public static void SaveOrderSentTime(List<string> list)
         {
             string strFile = "OrderSentTime_";
@@ -34,7 +32,7 @@ namespace FrimsFormDataLib
 
         public static void Write(string strFile, List<string> list)
         {
-            streamWriter = null;
+            StreamWriter streamWriter = null;
 
             try
             {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using FrimsFormDataLib.model;
 using System.Threading;
 using Xunit;
@@ -29,7 +30,10 @@ namespace FrimsFormDataLib.Tests
             string token = Phone.Login();
             AddOrder(9001);
             AddOrder(9002);
-            Db.Exec("insert into ProdDtl (ORTPID, OD_ID, OR_Pcs, OR_Wgt, OR_Description) values (?, ?, ?, ?, ?)", 1L, 9001L, 3, 450.0, "Skids");
+            string prodDtl = "insert into ProdDtl (ORTPID, OD_ID, OR_Pcs, OR_Wgt, OR_Description) values (?, ?, ?, ?, ?)";
+            Db.Exec(prodDtl, 1L, 9001L, 3, 450.0, "Skids");
+            Db.Exec(prodDtl, 2L, 9002L, 1, 90.0, "Box");
+            Db.Exec(prodDtl, 3L, 9001L, 2, 100.0, "Drums");
 
             Result result = service.GetNewOrders(Phone.Token(token), 6);
 
@@ -37,6 +41,7 @@ namespace FrimsFormDataLib.Tests
             Assert.Contains("\"OD_ID\":9001,\"OD_DepartId\":70,\"OD_OrderNo\":10001", result.Detail[0]);
             Assert.Contains("\"ProdDtl_List\":[{\"ORTPID\":1,\"OD_ID\":9001,\"OR_Pcs\":3,\"OR_Wgt\":450", result.Detail[0]);
             Assert.Contains("\"OD_ID\":9002", result.Detail[0]);
+            Assert.Equal(2, Regex.Matches(result.Detail[0], "\"OD_DepartId\"").Count);
             Assert.Empty(service.GetNewOrders(Phone.Token(token), 6).Detail);
         }
 

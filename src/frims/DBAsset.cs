@@ -382,10 +382,10 @@ namespace FrimsFormDataLib.frims
                         int ncnt = reader.FieldCount;
                         if (ncnt > 0)
                         {
-                            bool od = reader.GetBoolean(0);
-                            bool msg = reader.GetBoolean(1);
-                            bool si = reader.GetBoolean(2);
-                            bool mm = reader.GetBoolean(3);
+                            bool od = !reader.IsDBNull(0) && reader.GetBoolean(0);
+                            bool msg = !reader.IsDBNull(1) && reader.GetBoolean(1);
+                            bool si = !reader.IsDBNull(2) && reader.GetBoolean(2);
+                            bool mm = !reader.IsDBNull(3) && reader.GetBoolean(3);
 
                             list.Add(od);
                             list.Add(msg);

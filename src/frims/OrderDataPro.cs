@@ -101,7 +101,7 @@ namespace FrimsFormDataLib.frims
 
             builder.Append(" and B.OD_OrderTime>'");
             builder.Append(beforeDate);
-            builder.Append("'");
+            builder.Append("' order by B.OD_ID");
             return builder.ToString();
         }
 
