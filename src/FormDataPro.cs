@@ -179,7 +179,7 @@ namespace FrimsFormDataLib
                     var ni = 1;
                     while (File.Exists(filename))
                     {
-                        filename = AddSuffix(filename, ni.ToString() ?? "");
+                        filename = AddSuffix(Path.Combine(Comm.UP_FILE_PATH, Path.GetFileName(file.FileName)), ni.ToString() ?? "");
                         ni += 1;
                     }
                     try

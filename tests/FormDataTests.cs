@@ -183,6 +183,12 @@ namespace FrimsFormDataLib.Tests
             string[] kept = Directory.GetFiles(folder, pattern, SearchOption.AllDirectories);
             Assert.Single(kept);
             Assert.Contains("2,Unit 12", File.ReadAllText(kept[0]));
+
+            Post("UploadMultiData", Form("Method", "UPL_FD_DOC_CAPTURE", "DOC_DATA", "3,Unit 14"), "5550000000", "UPL_FD_DOC_CAPTURE");
+
+            kept = Directory.GetFiles(folder, pattern, SearchOption.AllDirectories);
+            Assert.Equal(2, kept.Length);
+            Assert.Contains(kept, file => File.ReadAllText(file).Contains("3,Unit 14"));
         }
     }
 }

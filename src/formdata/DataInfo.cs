@@ -201,7 +201,7 @@ namespace FrimsFormDataLib.formdata
             int n = 1;
             while (File.Exists(file))
             {
-                file = AddSuffix(file, n.ToString());
+                file = AddSuffix(Path.Combine(path, Path.GetFileName(part.FileName ?? "")), n.ToString());
                 n++;
             }
 
@@ -266,7 +266,7 @@ namespace FrimsFormDataLib.formdata
             int n = 1;
             while (File.Exists(mFile))
             {
-                mFile = AddSuffix(mFile, n.ToString());
+                mFile = AddSuffix(Path.Combine(mPath, Path.GetFileName(fn)), n.ToString());
                 n++;
             }
 
@@ -335,6 +335,8 @@ namespace FrimsFormDataLib.formdata
                                 Log.WriteLog("Asset_ID: " + obj.userObj.Asset_ID);
                             }
                         }
+                        else
+                            result.Detail.Add(DataInfo.ERR_NO_UPLOAD_FILE);
                     }
                 }
             }

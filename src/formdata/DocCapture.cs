@@ -29,15 +29,16 @@ namespace FrimsFormDataLib.formdata
             }
 
             String[] strAry = mDoc.Split(',');
+            int type;
             {
-                if (strAry.Length < 2)
+                if (strAry.Length < 2 || !int.TryParse(strAry[0], out type))
                 {
                     result.Detail.Add(DataInfo.ERR_UPLOAD_ITEM_DATA);
                     return;
                 }
             }
 
-            String retStr = SaveImage(obj.userObj.Asset_ID, obj.parser.Files[0].Data, int.Parse(strAry[0]), strAry[1]);
+            String retStr = SaveImage(obj.userObj.Asset_ID, obj.parser.Files[0].Data, type, strAry[1]);
             if (retStr == "OK")
                 result.Title = "OK";
             else
@@ -48,8 +49,7 @@ namespace FrimsFormDataLib.formdata
         public String SaveImage(String assetId, Stream stream, int type, String note)
         {
             string strFn = "";
-            SaveAsFile(assetId, stream, out strFn);
-            if (!File.Exists(strFn)) return "Image File cannot uploaded.";
+            if (SaveAsFile(assetId, stream, out strFn) != "OK" || !File.Exists(strFn)) return "Image File cannot uploaded.";
 
             String retStr = "OK";
             OdbcConnection anysesdb = null;
@@ -123,7 +123,7 @@ namespace FrimsFormDataLib.formdata
         }
         private String GetInsertImgAsFileSql(OdbcCommand cmd, String assetId, String strFn, int type, String note)
         {
-            String[] strAry = note.Split('\n');
+            String[] strAry = note.Split(new char[] { '\n' }, 2);
             String strNote2 = "";
             String strNote1 = "";
             if (strAry.Length == 1)
