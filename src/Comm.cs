@@ -63,10 +63,11 @@ namespace FrimsFormDataLib
                 {
                     FilePart file = files[i];
                     var filename = Path.Combine(path, Path.GetFileName(file.FileName));
+                    var original = filename;
                     var ni = 1;
                     while (File.Exists(filename))
                     {
-                        filename = AddSuffix(Path.Combine(path, Path.GetFileName(file.FileName)), ni.ToString() ?? "");
+                        filename = AddSuffix(original, ni.ToString() ?? "");
                         ni += 1;
                     }
                     try

@@ -176,10 +176,11 @@ namespace FrimsFormDataLib
                 {
                     FilePart file = files[i];
                     var filename = Path.Combine(Comm.UP_FILE_PATH, Path.GetFileName(file.FileName));
+                    var original = filename;
                     var ni = 1;
                     while (File.Exists(filename))
                     {
-                        filename = AddSuffix(Path.Combine(Comm.UP_FILE_PATH, Path.GetFileName(file.FileName)), ni.ToString() ?? "");
+                        filename = AddSuffix(original, ni.ToString() ?? "");
                         ni += 1;
                     }
                     try

@@ -197,11 +197,12 @@ namespace FrimsFormDataLib.formdata
         public static string WriterFile(Result result, String path, FilePart part)
         {
             string file = Path.Combine(path, Path.GetFileName(part.FileName ?? ""));
+            string original = file;
 
             int n = 1;
             while (File.Exists(file))
             {
-                file = AddSuffix(Path.Combine(path, Path.GetFileName(part.FileName ?? "")), n.ToString());
+                file = AddSuffix(original, n.ToString());
                 n++;
             }
 
@@ -262,11 +263,12 @@ namespace FrimsFormDataLib.formdata
 
             String fn = methodName + "_" + cellNo + ".txt";
             mFile = Path.Combine(mPath, Path.GetFileName(fn));
+            String original = mFile;
 
             int n = 1;
             while (File.Exists(mFile))
             {
-                mFile = AddSuffix(Path.Combine(mPath, Path.GetFileName(fn)), n.ToString());
+                mFile = AddSuffix(original, n.ToString());
                 n++;
             }
 
